@@ -1,0 +1,37 @@
+using System;
+using IxbeVio.Protocols.CalrifenProtocol.Messages;
+
+namespace IxbeVio.Operations
+{
+    /// <summary>
+    /// Base for operations bound to one connection at a time; IsOccupied tells whether one is in
+    /// use.
+    /// </summary>
+    internal abstract class SharedSyncOperationBase : OperationBase
+    {
+        protected Guid connectionID;
+        protected bool isOccupied;
+
+        public abstract void Start(WPMessageBase wpMessage, Guid connectionID);
+        public abstract void Stop();
+
+        public Guid ConnectionID
+        {
+            get
+            {
+                // Returns a new Guid built from the string form, so the stored field is never
+                // handed out.
+                return new Guid(connectionID.ToString());
+            }
+        }
+
+        public bool IsOccupied
+        {
+            get
+            {
+                return isOccupied;
+            }
+        }
+
+    }
+}

@@ -1,0 +1,25 @@
+using IxbeVio.Common;
+
+namespace IxbeVio.Protocols.CalrifenProtocol.Messages
+{
+	//This class reassembles the inquiry-message "WPRequestCellID".
+	//This message is used when the client wants to get the cell information; 
+	//cell ID, MCC, MNC, LAC and network name.
+	class WPCellIDInquiry:WPMessageBase
+	{
+		public WPCellIDInquiry() : base()
+		{
+            this.messageType = WPMessageTypes.CellIDInquiry;
+		}
+
+        public override byte[] ToByteMessage()
+		{
+            // The code is taken from this literal, not from this.messageType, so the two must be
+            // kept in step. No payload follows the code.
+            int messageType = 20;
+            int x = Util.GetNoOfBytes(messageType);
+            return Convertion.ToByteArray(messageType, x);
+		}
+
+	}
+}

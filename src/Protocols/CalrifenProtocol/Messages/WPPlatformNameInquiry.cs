@@ -1,0 +1,24 @@
+using IxbeVio.Common;
+
+namespace IxbeVio.Protocols.CalrifenProtocol.Messages
+{
+	internal class WPPlatformNameInquiry : WPMessageBase
+	{
+		public WPPlatformNameInquiry()
+		{
+			this.messageType = WPMessageTypes.PlatformNameInquiry;
+		}
+
+		public override byte[] ToByteMessage()
+		{
+			// Code 92 must match the PlatformNameInquiry case in WPServerParserHandler.
+			int command = 92;
+
+			int noOfCommandBytes = Util.GetNoOfBytes(command);
+
+			byte[] tempCommandBytes = Convertion.ToByteArray(command, noOfCommandBytes);
+
+			return tempCommandBytes;
+		}
+	}
+}
