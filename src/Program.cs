@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.Threading;
+using System.Diagnostics;
 
 using IxbeVio.Common;
 
@@ -12,6 +13,13 @@ namespace IxbeVio
         [MTAThread]
         static void Main(String[] args)
         {
+            // "/T" opens the TestMain window instead of the headless service.
+            if (args.Length > 0 && args[0] == "/T")
+            {
+                Application.Run(new TestMain());
+                return;
+            }
+
             Log.LoggingEnabled = false;
             Log.WriteInfoToMainLog("Program", "Main", "=== Starting IxbeVio ===.");
 

@@ -6,7 +6,6 @@ using System.Threading;
 using IxbeVio.Communication.TCPIP;
 using IxbeVio.Protocols.CalrifenProtocol.Messages;
 using IxbeVio.Operations;
-using IxbeVio.InternalGPS;
 using IxbeVio.Common;
 using System.Media;
 using System.Net.Sockets;

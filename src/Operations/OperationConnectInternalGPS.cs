@@ -8,7 +8,6 @@ namespace IxbeVio.Operations
 	using System.Runtime.InteropServices;
 
 	using IxbeVio.Common;
-	using IxbeVio.Protocols.Interfaces;
 	using IxbeVio.Protocols.CalrifenProtocol.Messages;
 
 	/// <summary>

@@ -1,5 +1,4 @@
 using System;
-using IxbeVio.Interfaces;
 using IxbeVio.Protocols.CalrifenProtocol.Messages;
 using IxbeVio.Common;
 

@@ -1,7 +1,6 @@
 using System;
 
 using IxbeVio.Common;
-using IxbeVio.Protocols.CalrifenProtocol.Additional;
 using IxbeVio.Protocols.CalrifenProtocol.Messages;
 
 namespace IxbeVio.Operations

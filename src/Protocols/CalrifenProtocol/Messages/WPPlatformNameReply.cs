@@ -48,6 +48,17 @@ namespace IxbeVio.Protocols.CalrifenProtocol.Messages
             set { this.platformName = value; }
         }
 
+        /// <summary>
+        /// <para>
+        ///     <b>Getter</b>
+        ///     The platform name.
+        /// </para>
+        /// </summary>
+        public string Name
+        {
+            get { return this.platformName; }
+        }
+
         private string platformName;
     }
 }

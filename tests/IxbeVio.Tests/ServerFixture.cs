@@ -1,0 +1,75 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net.Sockets;
+using System.Text;
+using Xunit;
+
+namespace IxbeVio.Tests
+{
+    /// <summary>
+    /// One Main for the whole run, listening on 4533 as the program starts it.
+    /// </summary>
+    public class ServerFixture
+    {
+        internal Main Main { get; private set; }
+
+        public ServerFixture()
+        {
+            this.Main = new Main();
+        }
+    }
+
+    [CollectionDefinition("Server")]
+    public class ServerCollection : ICollectionFixture<ServerFixture>
+    {
+    }
+
+    /// <summary>
+    /// A plain TCP client: writes one request and reads until the server closes.
+    /// </summary>
+    internal static class Client
+    {
+        public static byte[] Query(byte[] request, int port = 4533)
+        {
+            using (TcpClient client = new TcpClient("127.0.0.1", port))
+            {
+                NetworkStream stream = client.GetStream();
+                stream.ReadTimeout = 30000;
+                stream.Write(request, 0, request.Length);
+                MemoryStream reply = new MemoryStream();
+                byte[] buffer = new byte[4096];
+                int read;
+                while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
+                    reply.Write(buffer, 0, read);
+                return reply.ToArray();
+            }
+        }
+
+        public static byte[] Query(string hex)
+        {
+            return Query(FromHex(hex));
+        }
+
+        /// <summary>
+        /// A frame: type byte, four byte length, then the text's UTF-8 bytes.
+        /// </summary>
+        public static byte[] Frame(byte type, string payload)
+        {
+            byte[] body = Encoding.UTF8.GetBytes(payload);
+            List<byte> frame = new List<byte> { type };
+            frame.AddRange(BitConverter.GetBytes(body.Length));
+            frame.AddRange(body);
+            return frame.ToArray();
+        }
+
+        public static byte[] FromHex(string hex)
+        {
+            hex = hex.Replace(" ", "");
+            byte[] bytes = new byte[hex.Length / 2];
+            for (int i = 0; i < bytes.Length; i++)
+                bytes[i] = Convert.ToByte(hex.Substring(2 * i, 2), 16);
+            return bytes;
+        }
+    }
+}
