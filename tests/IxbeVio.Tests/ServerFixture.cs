@@ -5,18 +5,28 @@ using System.Net.Sockets;
 using System.Text;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace IxbeVio.Tests
 {
     /// <summary>
     /// One Main for the whole run, listening on 4533 as the program starts it.
     /// </summary>
-    public class ServerFixture
+    public class ServerFixture : IDisposable
     {
         internal Main Main { get; private set; }
 
         public ServerFixture()
         {
             this.Main = new Main();
+        }
+
+        /// <summary>
+        /// Frees the port for the window's own server, as Main's finalizer would.
+        /// </summary>
+        public void Dispose()
+        {
+            typeof(Main).GetMethod("CleanUp", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(this.Main, null);
         }
     }
 
