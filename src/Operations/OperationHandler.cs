@@ -133,6 +133,8 @@ namespace IxbeVio.Operations
                     return new OperationExternalApi(connectionID, (WPExternalApiInquiry)wpMessage);
                 case WPMessageTypes.CellIDInquiry:
                     return new OperationCellID(connectionID, wpMessage);
+                case WPMessageTypes.IMEIInquiry:
+                    return new OperationIMEI(connectionID, wpMessage);
                 default:
                     return null;
             }

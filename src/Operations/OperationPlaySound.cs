@@ -27,7 +27,7 @@ namespace IxbeVio.Operations
         public override void Start()
         {
             // Find the directory on which the executable resides.
-            string exePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+            string exePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
             // and concatenate the sound directory.
             string soundPath = exePath + "\\Sound\\";

@@ -18,6 +18,7 @@ namespace IxbeVio.Tests
 
         public ServerFixture()
         {
+            Environment.SetEnvironmentVariable("IXBEVIO_DEVICE_SETTINGS", Path.Combine(Path.GetDirectoryName(typeof(ServerFixture).Assembly.Location), "device.conf"));
             this.Main = new Main();
         }
 
@@ -80,6 +81,52 @@ namespace IxbeVio.Tests
             for (int i = 0; i < bytes.Length; i++)
                 bytes[i] = Convert.ToByte(hex.Substring(2 * i, 2), 16);
             return bytes;
+        }
+    }
+
+    /// <summary>
+    /// Captures what the process writes to standard error, where the stand-ins write their
+    /// "device:" lines.
+    /// </summary>
+    internal static class DeviceLog
+    {
+        [System.Runtime.InteropServices.DllImport("libc")]
+        private static extern int dup(int fd);
+
+        [System.Runtime.InteropServices.DllImport("libc")]
+        private static extern int dup2(int fd, int fd2);
+
+        [System.Runtime.InteropServices.DllImport("libc")]
+        private static extern int open(string path, int flags, int mode);
+
+        [System.Runtime.InteropServices.DllImport("libc")]
+        private static extern int close(int fd);
+
+        /// <summary>
+        /// Runs the action with standard error going to a file; the action is handed a reader
+        /// of what was captured so far.
+        /// </summary>
+        public static string Capture(Action<Func<string>> action)
+        {
+            string path = Path.GetTempFileName();
+            Console.Error.Flush();
+            int saved = dup(2);
+            int file = open(path, 0x201, 420);
+            dup2(file, 2);
+            close(file);
+            try
+            {
+                action(delegate { return File.ReadAllText(path); });
+            }
+            finally
+            {
+                Console.Error.Flush();
+                dup2(saved, 2);
+                close(saved);
+            }
+            string lines = File.ReadAllText(path);
+            File.Delete(path);
+            return lines;
         }
     }
 }

@@ -27,7 +27,7 @@ namespace IxbeVio.Tests
                     Click(window, "miAppVersionInquiry");
                     TextBox box = (TextBox)Field(window, "tbOutput");
                     DateTime end = DateTime.Now.AddSeconds(20);
-                    while (!box.Text.Contains("AppVersionReply") && DateTime.Now < end)
+                    while (!box.Text.Contains("Message received: AppVersionReply") && DateTime.Now < end)
                     {
                         Application.DoEvents();
                         Thread.Sleep(20);
