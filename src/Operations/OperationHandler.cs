@@ -9,7 +9,7 @@ namespace IxbeVio.Operations
     /// <summary>
     /// Starts the operation that answers each inquiry and passes its messages and its completion
     /// on. Non-shared operations are made anew for each inquiry; the backlight and the internal
-    /// GPS each have one shared instance.
+    /// GPS each have one shared instance, and a Bluetooth GPS one for each device.
     /// </summary>
     internal class OperationHandler
     {
@@ -27,6 +27,7 @@ namespace IxbeVio.Operations
         private List<NonSharedOperationBase> runningOperations = new List<NonSharedOperationBase>();
         private OperationActivateBacklight backlightOperation;
         private OperationConnectInternalGPS internalGPSOperation;
+        private Dictionary<string, OperationConnectBluetoothGPS> bluetoothGPSOperations = new Dictionary<string, OperationConnectBluetoothGPS>();
         private object lockObject = new object();
         #endregion
 
@@ -57,6 +58,20 @@ namespace IxbeVio.Operations
                                 this.internalGPSOperation = (OperationConnectInternalGPS)this.Register(new OperationConnectInternalGPS(wpMessage));
                         }
                         this.internalGPSOperation.Start(wpMessage, connectionID);
+                        return;
+
+                    case WPMessageTypes.ConnectBluetoothGPSInquiry:
+                        WPConnectBluetoothGPSInquiry bluetoothInquiry = (WPConnectBluetoothGPSInquiry)wpMessage;
+                        OperationConnectBluetoothGPS bluetoothOperation;
+                        lock (this.lockObject)
+                        {
+                            if (!this.bluetoothGPSOperations.TryGetValue(bluetoothInquiry.DeviceAddress, out bluetoothOperation))
+                            {
+                                bluetoothOperation = (OperationConnectBluetoothGPS)this.Register(new OperationConnectBluetoothGPS(bluetoothInquiry));
+                                this.bluetoothGPSOperations[bluetoothInquiry.DeviceAddress] = bluetoothOperation;
+                            }
+                        }
+                        bluetoothOperation.Start(wpMessage, connectionID);
                         return;
                 }
 
@@ -96,10 +111,17 @@ namespace IxbeVio.Operations
                 operation.Stop();
             }
 
-            OperationConnectInternalGPS gpsOperation = this.internalGPSOperation;
-            if (gpsOperation != null && gpsOperation.connectionIDs.Contains(connectionID))
+            List<SharedAsyncOperationBase> sharedOperations;
+            lock (this.lockObject)
             {
-                gpsOperation.Stop(connectionID);
+                sharedOperations = new List<SharedAsyncOperationBase>(this.bluetoothGPSOperations.Values);
+            }
+            if (this.internalGPSOperation != null)
+                sharedOperations.Add(this.internalGPSOperation);
+            foreach (SharedAsyncOperationBase operation in sharedOperations)
+            {
+                if (operation.connectionIDs.Contains(connectionID))
+                    operation.Stop(connectionID);
             }
         }
         #endregion
@@ -135,6 +157,12 @@ namespace IxbeVio.Operations
                     return new OperationCellID(connectionID, wpMessage);
                 case WPMessageTypes.IMEIInquiry:
                     return new OperationIMEI(connectionID, wpMessage);
+                case WPMessageTypes.SystemTimeInquiry:
+                    return new OperationSystemTime(connectionID, wpMessage);
+                case WPMessageTypes.HTTPWebGatewayInquiry:
+                    return new OperationHTTPWebGateway(connectionID, (WPHTTPWebGatewayInquiry)wpMessage);
+                case WPMessageTypes.BluetoothDeviceListInquiry:
+                    return new OperationBluetoothDeviceList(connectionID, wpMessage);
                 default:
                     return null;
             }

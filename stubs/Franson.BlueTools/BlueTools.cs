@@ -60,8 +60,35 @@ namespace Franson.BlueTools
             set { this.autoPowerOn = value; }
         }
 
+        /// <summary>
+        /// The devices in range. Licensed.
+        /// </summary>
+        public Device[] DiscoverDevices()
+        {
+            License.Check();
+            return new Device[0];
+        }
+
+        /// <summary>
+        /// A stream to the serial port service of the device at the address. Licensed.
+        /// </summary>
+        public System.IO.Stream ConnectSerialPort(string address)
+        {
+            License.Check();
+            throw new System.IO.IOException("No Bluetooth device " + address + " is in range.");
+        }
+
         public void Dispose()
         {
         }
+    }
+
+    /// <summary>
+    /// A remote Bluetooth device.
+    /// </summary>
+    public class Device
+    {
+        public string Name { get; private set; }
+        public string Address { get; private set; }
     }
 }
