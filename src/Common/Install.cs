@@ -74,6 +74,7 @@ namespace IxbeVio.Common
 				// The value is stored as an int so that GetInstallationStatus can cast it back to
 				// the enum.
 				tempKey.SetValue("InstallStatus", (int)installStatus);
+				tempKey.Close();
 			}
 			catch(Exception e)
 			{

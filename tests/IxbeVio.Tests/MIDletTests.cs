@@ -1,0 +1,132 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using IxbeVio.Common;
+using Microsoft.Win32;
+using Xunit;
+
+namespace IxbeVio.Tests
+{
+    /// <summary>
+    /// External-API commands through Main, the launcher stand-in and the MIDlet link.
+    /// </summary>
+    [Collection("Server")]
+    public class MIDletTests
+    {
+        private static string Commands
+        {
+            get
+            {
+                string path = Util.GetWorkingDirectory() + "midlet-commands.txt";
+                return File.Exists(path) ? File.ReadAllText(path) : string.Empty;
+            }
+        }
+
+        [Fact]
+        public void ExternalApiCommandIsAnsweredByTheMIDlet()
+        {
+            const string route = "1;5770111;1197096;Apa;;;Detta ar en destination;swe;Goteborg;41123;Kungsgatan";
+            Assert.Equal("IxbeVioMIDlet done: " + route, Encoding.UTF8.GetString(Client.Query(Client.Frame(0x5E, route))));
+            Assert.Equal("IxbeVioMIDlet done: 9;swe;Ikea", Encoding.UTF8.GetString(Client.Query(Client.Frame(0x5E, "9;swe;Ikea"))));
+        }
+
+        [Fact]
+        public void WidgetGetsAnEmptyReplyAndTheMIDletTheCommand()
+        {
+            string before = Commands;
+            byte[] reply = Client.Query(Encoding.ASCII.GetBytes("GET /?cmd=4%20near+by HTTP/1.1\r\n\r\n"));
+
+            Assert.Equal("HTTP/1.1 200 OK\r\nConnection: close\r\n\r\n", Encoding.UTF8.GetString(reply));
+            Assert.Contains("4 near by" + Environment.NewLine, Commands.Substring(before.Length));
+        }
+
+        [Fact]
+        public void NoMIDletAnsweringGivesAnEmptyReply()
+        {
+            RegistryKey settings = Registry.CurrentUser.CreateSubKey(Util.GetRegistrySubFolderPath());
+            settings.SetValue("MIDletLauncher", Util.GetWorkingDirectory() + "NoSuchLauncher.exe");
+            try
+            {
+                // The MIDlet that connected last quits at once.
+                new TcpClient("127.0.0.1", 1919).Close();
+                Assert.Empty(Client.Query(Client.Frame(0x5E, "5")));
+            }
+            finally
+            {
+                settings.DeleteValue("MIDletLauncher", false);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The program as its start runs it, in a process of its own.
+    /// </summary>
+    [Collection("Program")]
+    public class ProgramTests
+    {
+        private static Process Start(string arguments)
+        {
+            ProcessStartInfo startInfo = new ProcessStartInfo("mono", "IxbeVio.exe " + arguments);
+            startInfo.WorkingDirectory = Util.GetWorkingDirectory();
+            startInfo.UseShellExecute = false;
+            return Process.Start(startInfo);
+        }
+
+        private static bool WaitFor(Func<bool> condition)
+        {
+            DateTime end = DateTime.Now.AddSeconds(30);
+            while (!condition() && DateTime.Now < end)
+                Thread.Sleep(200);
+            return condition();
+        }
+
+        private static void Kill(Process process)
+        {
+            if (!process.HasExited)
+                process.Kill();
+            process.WaitForExit();
+        }
+
+        [Fact]
+        public void FirstStartInstallsTheMIDletAndTheNextCleansUpAndStartsIt()
+        {
+            string folder = Util.GetWorkingDirectory();
+            string installed = folder + "installed-midlets.txt";
+            string commandsBefore = File.Exists(folder + "midlet-commands.txt") ? File.ReadAllText(folder + "midlet-commands.txt") : "";
+            RegistryKey settings = Registry.CurrentUser.CreateSubKey(Util.GetRegistrySubFolderPath());
+            settings.DeleteValue("InstallStatus", false);
+            settings.Close();
+            File.Delete(installed);
+            File.WriteAllText(folder + "IxbeVioMIDlet.jad", "MIDlet-Name: IxbeVioMIDlet\n");
+            File.WriteAllText(folder + "IxbeVioMIDlet.jar", "jar");
+
+            Process first = Start("/M");
+            try
+            {
+                Assert.True(WaitFor(() => File.Exists(installed) && File.ReadAllText(installed).Contains(folder + "IxbeVioMIDlet.jad")));
+                Assert.True(File.Exists(folder + "IxbeVioMIDlet.jar"));
+            }
+            finally
+            {
+                Kill(first);
+            }
+
+            // Only a start that reads InstallStatus as MIDletInstalled cleans up and starts the
+            // MIDlet.
+            Process second = Start("/M");
+            try
+            {
+                Assert.True(WaitFor(() => !File.Exists(folder + "IxbeVioMIDlet.jad") && !File.Exists(folder + "IxbeVioMIDlet.jar")));
+                // The MIDlet that was started connects to the MIDlet link.
+                Assert.True(WaitFor(() => Util.smallServer.clientIsConnected()));
+            }
+            finally
+            {
+                Kill(second);
+            }
+        }
+    }
+}
