@@ -456,7 +456,7 @@ namespace IxbeVio
         /// Only a connection opened by SendTestMessage has a pending test message. Sending here,
         /// rather than right after ConnectToServer, means the message goes out only once the
         /// connection exists. testMessageToSend is never cleared, so every new connection resends
-        /// the last chosen message, including incoming ones while the server is running.
+        /// the last chosen message.
         /// </summary>
         private void connHandler_NewConnectionEstablished()
         {

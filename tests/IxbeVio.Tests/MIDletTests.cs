@@ -4,6 +4,7 @@ using System.IO;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 using IxbeVio.Common;
 using Microsoft.Win32;
 using Xunit;
@@ -58,6 +59,51 @@ namespace IxbeVio.Tests
             {
                 settings.DeleteValue("MIDletLauncher", false);
             }
+        }
+    }
+
+    /// <summary>
+    /// TestMain standing in for the MIDlet on the running service's MIDlet link.
+    /// </summary>
+    [Collection("Server")]
+    public class TestMainMIDletLinkTests
+    {
+        [Fact]
+        public void ConnectToSmallServerShowsTheCommandAndAnswersReply1()
+        {
+            RegistryKey settings = Registry.CurrentUser.CreateSubKey(Util.GetRegistrySubFolderPath());
+            settings.SetValue("MIDletLauncher", Util.GetWorkingDirectory() + "NoSuchLauncher.exe");
+            string reply = null, output = null;
+            Thread uiThread = new Thread(delegate()
+            {
+                TestMain window = new TestMain();
+                window.Show();
+                Thread inquiry = new Thread(delegate()
+                {
+                    Thread.Sleep(500);
+                    reply = Encoding.UTF8.GetString(Client.Query(Client.Frame(0x5E, "7;swe;Goteborg;;Stor")));
+                    // A MIDlet connecting after it ends the window's second wait for a command.
+                    new TcpClient("127.0.0.1", 1919);
+                });
+                inquiry.Start();
+                ((MenuItem)typeof(TestMain).GetField("menuItem2", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(window)).PerformClick();
+                output = ((TextBox)typeof(TestMain).GetField("tbOutput", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(window)).Text;
+                inquiry.Join();
+                window.Close();
+            });
+            uiThread.SetApartmentState(ApartmentState.STA);
+            uiThread.Start();
+            try
+            {
+                Assert.True(uiThread.Join(60000));
+            }
+            finally
+            {
+                settings.DeleteValue("MIDletLauncher", false);
+            }
+
+            Assert.Equal("Reply1", reply);
+            Assert.Contains("Received:7;swe;Goteborg;;Stor\r\n", output);
         }
     }
 

@@ -87,6 +87,36 @@ namespace IxbeVio.Tests
     public class ConvertionTests
     {
         [Fact]
+        public void InquiriesFrameTheirPayloadAsTheServerParserReadsIt()
+        {
+            WPMessageBase parsed = null;
+            IxbeVio.Protocols.CalrifenProtocol.WPServerParserHandler parser = new IxbeVio.Protocols.CalrifenProtocol.WPServerParserHandler();
+            parser.DataParsed += delegate(WPMessageBase message) { parsed = message; };
+            Func<WPMessageBase, WPMessageBase> roundTrip = delegate(WPMessageBase inquiry)
+            {
+                byte[] frame = inquiry.ToByteMessage();
+                parsed = null;
+                parser.Parse(frame, frame.Length, false);
+                return parsed;
+            };
+
+            Assert.Equal(new[] { "600.wav", "100.wav" }, ((WPSoundInquiry)roundTrip(new WPSoundInquiry("600.wav;100.wav", 8))).FileList);
+            Assert.Equal("000DB53487E6", ((WPConnectBluetoothGPSInquiry)roundTrip(new WPConnectBluetoothGPSInquiry("000DB53487E6"))).DeviceAddress);
+
+            WPSendSMSInquiry wdp = (WPSendSMSInquiry)roundTrip(new WPSendSMSInquiry("+15555550100", "A test message.", 12081));
+            Assert.Equal(WPSendSMSInquiry.SMSMessageTypes.Binary, wdp.SMSMessageType);
+            Assert.Equal("+15555550100", wdp.PhoneNumber);
+            Assert.Equal(12081, wdp.Port);
+            Assert.Equal("A test message.", wdp.TextMessage);
+            Assert.Equal(WPSendSMSInquiry.SMSMessageTypes.Text, ((WPSendSMSInquiry)roundTrip(new WPSendSMSInquiry("+1", "x"))).SMSMessageType);
+
+            WPHTTPWebGatewayInquiry post = (WPHTTPWebGatewayInquiry)roundTrip(new WPHTTPWebGatewayInquiry("http://host/x", WPHTTPWebGatewayInquiry.MethodType.POST, new byte[] { 1, 2 }));
+            Assert.Equal("http://host/x", post.Url);
+            Assert.Equal(WPHTTPWebGatewayInquiry.MethodType.POST, post.Method);
+            Assert.Equal(new byte[] { 1, 2 }, post.PostData);
+        }
+
+        [Fact]
         public void ByteOrdersOfTheWire()
         {
             Assert.Equal(new byte[] { 1, 0, 0, 0, 0 }, Convertion.ToByteArray(1, Util.GetNoOfBytes(1)));

@@ -30,14 +30,15 @@ namespace IxbeVio.Protocols.CalrifenProtocol.Messages
         public override byte[] ToByteMessage()
         {
             int messageId = 3;
-            int noOfBytes = Util.GetNoOfBytes(messageId);
-            byte[] arrMessageId = Convertion.ToByteArray(messageId, noOfBytes);
+            byte[] arrMessageId = Convertion.ToByteArray(messageId, 1);
             byte[] arrDeviceAddress =
                 Convertion.ToByteArray(deviceAddress);
+            byte[] arrLength =
+                Convertion.ToByteArray(arrDeviceAddress.Length, 4);
 
-            // The type number is followed directly by the address bytes, and no length field is
-            // written between them.
-            return Util.CombineArrays(arrMessageId, arrDeviceAddress);
+            // The type number is followed by the address's length in four bytes, then the
+            // address bytes.
+            return Util.CombineArrays(Util.CombineArrays(arrMessageId, arrLength), arrDeviceAddress);
         }
 
         /// <summary>

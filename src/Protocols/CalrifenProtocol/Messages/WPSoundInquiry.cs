@@ -55,23 +55,19 @@ namespace IxbeVio.Protocols.CalrifenProtocol.Messages
 		{
 			int command = 9;
 
-			int noOfCommandBytes = Util.GetNoOfBytes(command);
-
-			byte[] tempCommandBytes = Convertion.ToByteArray(command, noOfCommandBytes);
-
-			int noOfVolumeBytes = Util.GetNoOfBytes(this.volume);
-
-			byte[] tempVolumeBytes = Convertion.ToByteArray(this.volume, noOfVolumeBytes);
+			byte[] tempCommandBytes = Convertion.ToByteArray(command, 1);
 
 			// The raw string is sent, not the split list, so the file list on the wire keeps its
 			// ';' separators.
 			byte[] tempFileBytes = Convertion.ToByteArray(this.rawfiles);
 
-			// The layout is command code 9, then the volume in as many bytes as Util.GetNoOfBytes
-			// gives, then the file string.
+			byte[] tempLengthBytes = Convertion.ToByteArray(tempFileBytes.Length, 4);
+
+			// The layout is command code 9, then the file string's length in four bytes, then the
+			// file string. The volume is not sent.
 			byte[] bytes = Common.Util.CombineArrays(
 						tempCommandBytes,
-						Common.Util.CombineArrays(tempVolumeBytes, tempFileBytes));
+						Common.Util.CombineArrays(tempLengthBytes, tempFileBytes));
 			Log.WriteErrorToMainLog(this.ToString(), "ToByteMessage()", Util.ToFriendlyString(bytes, bytes.Length));
 						
 			return bytes;
