@@ -174,5 +174,31 @@ namespace IxbeVio.Tests
                 Kill(second);
             }
         }
+
+        [Fact]
+        public void SecondInstanceStartsNoSecondServer()
+        {
+            Func<bool> serving = delegate
+            {
+                try { new TcpClient("127.0.0.1", 4533).Close(); return true; }
+                catch (SocketException) { return false; }
+            };
+            Process first = Start("");
+            Process second = null;
+            try
+            {
+                Assert.True(WaitFor(serving));
+                second = Start("");
+                Thread.Sleep(3000);
+                Kill(first);
+                Assert.False(serving());
+            }
+            finally
+            {
+                Kill(first);
+                if (second != null)
+                    Kill(second);
+            }
+        }
     }
 }
