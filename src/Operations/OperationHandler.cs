@@ -9,7 +9,8 @@ namespace IxbeVio.Operations
     /// <summary>
     /// Starts the operation that answers each inquiry and passes its messages and its completion
     /// on. Non-shared operations are made anew for each inquiry; the backlight and the internal
-    /// GPS each have one shared instance, and a Bluetooth GPS one for each device.
+    /// GPS each have one shared instance, and a Bluetooth GPS one for each device; two Starts of
+    /// one shared instance never run at once.
     /// </summary>
     internal class OperationHandler
     {
@@ -48,7 +49,10 @@ namespace IxbeVio.Operations
                             if (this.backlightOperation == null)
                                 this.backlightOperation = (OperationActivateBacklight)this.Register(new OperationActivateBacklight(wpMessage));
                         }
-                        this.backlightOperation.Start(wpMessage, connectionID);
+                        lock (this.backlightOperation)
+                        {
+                            this.backlightOperation.Start(wpMessage, connectionID);
+                        }
                         return;
 
                     case WPMessageTypes.ConnectInternalGPSInquiry:
@@ -57,7 +61,10 @@ namespace IxbeVio.Operations
                             if (this.internalGPSOperation == null)
                                 this.internalGPSOperation = (OperationConnectInternalGPS)this.Register(new OperationConnectInternalGPS(wpMessage));
                         }
-                        this.internalGPSOperation.Start(wpMessage, connectionID);
+                        lock (this.internalGPSOperation)
+                        {
+                            this.internalGPSOperation.Start(wpMessage, connectionID);
+                        }
                         return;
 
                     case WPMessageTypes.ConnectBluetoothGPSInquiry:
@@ -71,7 +78,10 @@ namespace IxbeVio.Operations
                                 this.bluetoothGPSOperations[bluetoothInquiry.DeviceAddress] = bluetoothOperation;
                             }
                         }
-                        bluetoothOperation.Start(wpMessage, connectionID);
+                        lock (bluetoothOperation)
+                        {
+                            bluetoothOperation.Start(wpMessage, connectionID);
+                        }
                         return;
                 }
 

@@ -18,6 +18,13 @@ namespace IxbeVio.Tests
     {
         private const string GpsKey = @"System\CurrentControlSet\GPS Intermediate Driver\Multiplexer";
 
+        private ServerFixture server;
+
+        public PhoneTests(ServerFixture server)
+        {
+            this.server = server;
+        }
+
         private static string Text(byte[] reply)
         {
             return Encoding.UTF8.GetString(reply);
@@ -122,15 +129,23 @@ namespace IxbeVio.Tests
             Registry.LocalMachine.CreateSubKey(GpsKey).SetValue("DriverInterface", "COM4:");
             try
             {
+                // The service starts anew and both clients ask at the same moment, as its first
+                // request: two joins of the new shared operation meet. Idle pool threads let each
+                // connection's read complete on a thread of its own, as in the service.
+                ThreadPool.SetMinThreads(8, 8);
+                this.server.Restart();
                 string lines = DeviceLog.Capture(delegate(Func<string> linesSoFar)
                 {
-                    TcpClient first = Connect();
-                    ReadUntil(first, "$GPGGA,123519", "$GPRMC,172905,V");
-
-                    TcpClient second = Connect();
-                    ReadUntil(second, "$GPRMC,172905,V");
+                    TcpClient first = new TcpClient("127.0.0.1", 4533);
+                    TcpClient second = new TcpClient("127.0.0.1", 4533);
+                    Thread.Sleep(500);
+                    Send(first);
+                    Send(second);
+                    ReadUntil(first, "$GPRMC,172905,V", "$GPGGA,123519");
+                    ReadUntil(second, "$GPRMC,172905,V", "$GPGGA,123519");
 
                     first.Close();
+                    ReadUntil(second, "$GPRMC,172905,V");
                     second.Close();
                     DateTime end = DateTime.Now.AddSeconds(30);
                     while (DateTime.Now < end && !linesSoFar().Contains("gps device closed"))
@@ -159,12 +174,10 @@ namespace IxbeVio.Tests
             }
         }
 
-        private static TcpClient Connect()
+        private static void Send(TcpClient client)
         {
-            TcpClient client = new TcpClient("127.0.0.1", 4533);
-            client.GetStream().Write(Client.FromHex("04 00000000"), 0, 5);
             client.GetStream().ReadTimeout = 20000;
-            return client;
+            client.GetStream().Write(Client.FromHex("04 00000000"), 0, 5);
         }
 
         /// <summary>

@@ -23,6 +23,15 @@ namespace IxbeVio.Tests
         }
 
         /// <summary>
+        /// Stops this Main's server and starts a new Main, as the service starts anew.
+        /// </summary>
+        public void Restart()
+        {
+            this.Dispose();
+            this.Main = new Main();
+        }
+
+        /// <summary>
         /// Frees the port for the window's own server, as Main's finalizer would.
         /// </summary>
         public void Dispose()
