@@ -69,7 +69,10 @@ namespace IxbeVio.Tests
         [Fact]
         public void BluetoothDeviceListIsEmptyWhenTheLicenceRefuses()
         {
-            Assert.Empty(Client.Query("02 00000000"));
+            // Over HTTP the empty list still comes behind the response head, which a type that no
+            // operation answers never gets.
+            byte[] request = Encoding.ASCII.GetBytes("POST / HTTP/1.1\r\nContent-Length: 5\r\n\r\n\x02\0\0\0\0");
+            Assert.Equal("HTTP/1.1 200 OK\r\nConnection: close\r\n\r\n", Encoding.ASCII.GetString(Client.Query(request)));
         }
 
         [Fact]

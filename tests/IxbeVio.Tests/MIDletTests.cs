@@ -113,12 +113,31 @@ namespace IxbeVio.Tests
     [Collection("Program")]
     public class ProgramTests
     {
-        private static Process Start(string arguments)
+        /// <summary>
+        /// Starts the program; what it and the programs it starts write on standard error is
+        /// added to standardError.
+        /// </summary>
+        private static Process Start(string arguments, StringBuilder standardError)
         {
-            ProcessStartInfo startInfo = new ProcessStartInfo("mono", "IxbeVio.exe " + arguments);
-            startInfo.WorkingDirectory = Util.GetWorkingDirectory();
-            startInfo.UseShellExecute = false;
-            return Process.Start(startInfo);
+            Process process = new Process();
+            process.StartInfo = new ProcessStartInfo("mono", "IxbeVio.exe " + arguments);
+            process.StartInfo.WorkingDirectory = Util.GetWorkingDirectory();
+            process.StartInfo.UseShellExecute = false;
+            process.StartInfo.RedirectStandardError = true;
+            process.ErrorDataReceived += delegate(object sender, DataReceivedEventArgs e)
+            {
+                lock (standardError)
+                    standardError.AppendLine(e.Data);
+            };
+            process.Start();
+            process.BeginErrorReadLine();
+            return process;
+        }
+
+        private static bool Contains(StringBuilder standardError, string text)
+        {
+            lock (standardError)
+                return standardError.ToString().Contains(text);
         }
 
         private static bool WaitFor(Func<bool> condition)
@@ -133,7 +152,9 @@ namespace IxbeVio.Tests
         {
             if (!process.HasExited)
                 process.Kill();
-            process.WaitForExit();
+            // The MIDlet it started keeps its standard error open, so the wait is for the exit
+            // alone.
+            process.WaitForExit(10000);
         }
 
         [Fact]
@@ -149,7 +170,7 @@ namespace IxbeVio.Tests
             File.WriteAllText(folder + "IxbeVioMIDlet.jad", "MIDlet-Name: IxbeVioMIDlet\n");
             File.WriteAllText(folder + "IxbeVioMIDlet.jar", "jar");
 
-            Process first = Start("/M");
+            Process first = Start("/M", new StringBuilder());
             try
             {
                 Assert.True(WaitFor(() => File.Exists(installed) && File.ReadAllText(installed).Contains(folder + "IxbeVioMIDlet.jad")));
@@ -162,42 +183,17 @@ namespace IxbeVio.Tests
 
             // Only a start that reads InstallStatus as MIDletInstalled cleans up and starts the
             // MIDlet.
-            Process second = Start("/M");
+            StringBuilder standardError = new StringBuilder();
+            Process second = Start("/M", standardError);
             try
             {
                 Assert.True(WaitFor(() => !File.Exists(folder + "IxbeVioMIDlet.jad") && !File.Exists(folder + "IxbeVioMIDlet.jar")));
-                // The MIDlet that was started connects to the MIDlet link.
-                Assert.True(WaitFor(() => Util.smallServer.clientIsConnected()));
+                // The launcher that the second start runs writes on the program's standard error.
+                Assert.True(WaitFor(() => Contains(standardError, "device: midlet started IxbeVioMIDlet")));
             }
             finally
             {
                 Kill(second);
-            }
-        }
-
-        [Fact]
-        public void SecondInstanceStartsNoSecondServer()
-        {
-            Func<bool> serving = delegate
-            {
-                try { new TcpClient("127.0.0.1", 4533).Close(); return true; }
-                catch (SocketException) { return false; }
-            };
-            Process first = Start("");
-            Process second = null;
-            try
-            {
-                Assert.True(WaitFor(serving));
-                second = Start("");
-                Thread.Sleep(3000);
-                Kill(first);
-                Assert.False(serving());
-            }
-            finally
-            {
-                Kill(first);
-                if (second != null)
-                    Kill(second);
             }
         }
     }

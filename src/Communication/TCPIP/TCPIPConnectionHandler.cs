@@ -123,7 +123,13 @@ namespace IxbeVio.Communication.TCPIP
                 if (failed)
                 {
                     Log.WriteErrorToMainLog(this.ToString(), "OnAccept", e.ToString());
-                    try { acceptingListener.Stop(); } catch { }
+                    try
+                    {
+                        acceptingListener.Stop();
+                    }
+                    catch
+                    {
+                    }
                     this.InvokeServerStoped();
                 }
                 return;
@@ -366,34 +372,11 @@ namespace IxbeVio.Communication.TCPIP
                 this.connection = connection;
                 this.id = connection.ID;
 
-                this.parser.DataParsed += delegate(WPMessageBase wpMessage)
-                {
-                    this.owner.InvokeMessageReceived(wpMessage, this.id, true);
-                };
-                this.parser.DataParseFailure += delegate(byte[] arrData, int bytesRead)
-                {
-                    this.connection.Close();
-                };
-                this.connection.ReadComplete += delegate(byte[] arrData, int bytesRead, bool isHttpReq)
-                {
-                    try
-                    {
-                        this.parser.Parse(arrData, bytesRead, isHttpReq);
-                    }
-                    catch (Exception e)
-                    {
-                        Log.WriteErrorToMainLog(this.ToString(), "ReadComplete", e.ToString());
-                        this.connection.Close();
-                    }
-                };
-                this.connection.WriteComplete += delegate(object stateObj)
-                {
-                    this.WriteNext(true);
-                };
-                this.connection.Disconnected += delegate()
-                {
-                    this.owner.Remove(this.id);
-                };
+                this.parser.DataParsed += new WPServerParserHandler.DataParsedHandler(this.parser_DataParsed);
+                this.parser.DataParseFailure += new WPServerParserHandler.DataParseFailureHandler(this.parser_DataParseFailure);
+                this.connection.ReadComplete += new TCPIPConnection.ReadCompleteHandler(this.connection_ReadComplete);
+                this.connection.WriteComplete += new TCPIPConnection.WriteCompleteHandler(this.connection_WriteComplete);
+                this.connection.Disconnected += new TCPIPConnection.DisconnectedHandler(this.connection_Disconnected);
             }
 
             public Guid ID
@@ -422,6 +405,39 @@ namespace IxbeVio.Communication.TCPIP
                     this.closeWhenSent = true;
                 }
                 this.WriteNext(false);
+            }
+
+            private void parser_DataParsed(WPMessageBase wpMessage)
+            {
+                this.owner.InvokeMessageReceived(wpMessage, this.id, true);
+            }
+
+            private void parser_DataParseFailure(byte[] arrData, int bytesRead)
+            {
+                this.connection.Close();
+            }
+
+            private void connection_ReadComplete(byte[] arrData, int bytesRead, bool isHttpReq)
+            {
+                try
+                {
+                    this.parser.Parse(arrData, bytesRead, isHttpReq);
+                }
+                catch (Exception e)
+                {
+                    Log.WriteErrorToMainLog(this.ToString(), "ReadComplete", e.ToString());
+                    this.connection.Close();
+                }
+            }
+
+            private void connection_WriteComplete(object stateObj)
+            {
+                this.WriteNext(true);
+            }
+
+            private void connection_Disconnected()
+            {
+                this.owner.Remove(this.id);
             }
 
             /// <summary>
@@ -471,10 +487,7 @@ namespace IxbeVio.Communication.TCPIP
             {
                 this.owner = owner;
                 this.socket = socket;
-                this.parser.DataParsed += delegate(WPMessageBase wpMessage)
-                {
-                    this.owner.InvokeMessageReceived(wpMessage, this.id, false);
-                };
+                this.parser.DataParsed += new WPClientParserHandler.DataParsedHandler(this.parser_DataParsed);
             }
 
             public Guid ID
@@ -510,9 +523,20 @@ namespace IxbeVio.Communication.TCPIP
 
             public void Close()
             {
-                try { this.socket.Shutdown(SocketShutdown.Both); } catch { }
+                try
+                {
+                    this.socket.Shutdown(SocketShutdown.Both);
+                }
+                catch
+                {
+                }
                 this.socket.Close();
                 this.owner.Remove(this.id);
+            }
+
+            private void parser_DataParsed(WPMessageBase wpMessage)
+            {
+                this.owner.InvokeMessageReceived(wpMessage, this.id, false);
             }
 
             private void OnReceive(IAsyncResult result)
