@@ -138,15 +138,20 @@ namespace IxbeVio.Tests
                 {
                     TcpClient first = new TcpClient("127.0.0.1", 4533);
                     TcpClient second = new TcpClient("127.0.0.1", 4533);
-                    Thread.Sleep(500);
+                    Barrier together = new Barrier(2);
+                    Thread sender = new Thread(delegate() { together.SignalAndWait(); Send(second); });
+                    sender.Start();
+                    together.SignalAndWait();
                     Send(first);
-                    Send(second);
-                    ReadUntil(first, "$GPRMC,172905,V", "$GPGGA,123519");
-                    ReadUntil(second, "$GPRMC,172905,V", "$GPGGA,123519");
+                    sender.Join();
+                    // The file's sentence reaches whoever had joined when the device was read;
+                    // the placeholder sentence, repeated once the file is read, reaches both.
+                    string received = ReadUntil(first, "$GPRMC,172905,V", "$GPRMC,172905,V") + ReadUntil(second, "$GPRMC,172905,V");
 
                     first.Close();
-                    ReadUntil(second, "$GPRMC,172905,V");
+                    received += ReadUntil(second, "$GPRMC,172905,V");
                     second.Close();
+                    Assert.Contains("$GPGGA,123519", received);
                     DateTime end = DateTime.Now.AddSeconds(30);
                     while (DateTime.Now < end && !linesSoFar().Contains("gps device closed"))
                         Thread.Sleep(200);
@@ -181,15 +186,18 @@ namespace IxbeVio.Tests
         }
 
         /// <summary>
-        /// Reads until each text has arrived, each after the one before it.
+        /// Reads until each text has arrived, each after the one before it, within ten seconds, and
+        /// returns what was read.
         /// </summary>
-        private static void ReadUntil(TcpClient client, params string[] texts)
+        private static string ReadUntil(TcpClient client, params string[] texts)
         {
             string data = string.Empty;
             byte[] buffer = new byte[4096];
             int found = 0, position = 0;
+            DateTime end = DateTime.Now.AddSeconds(10);
             while (found < texts.Length)
             {
+                Assert.True(DateTime.Now < end, "not found in: " + data);
                 int read = client.GetStream().Read(buffer, 0, buffer.Length);
                 Assert.True(read > 0, "closed after: " + data);
                 data += Encoding.ASCII.GetString(buffer, 0, read);
@@ -200,6 +208,7 @@ namespace IxbeVio.Tests
                     found++;
                 }
             }
+            return data;
         }
     }
 }
