@@ -53,7 +53,7 @@ namespace IxbeVio
             if (installationStatus != InstallationStatus.MIDletInstalled)
             {
                 installMIDlet = false;
-                if (nameOfMIDletToStartFirst != null && nameOfMIDletToStartFirst != String.Empty)
+                if (nameOfMIDletToStartFirst == null || nameOfMIDletToStartFirst == String.Empty)
                     nameOfMIDletToStartFirst = midletHandler.GetMIDletName();
             }
 

@@ -448,6 +448,14 @@ namespace IxbeVio
             // Close all TCPIP-connections
             this.connHandler.CloseAllConnections();
 
+            if (this.automaticTestingTimer != null)
+            {
+                this.automaticTestingTimer.Dispose();
+                this.automaticTestingTimer = null;
+            }
+            if (this.smallServer != null)
+                this.smallServer.Close();
+
             Franson.BlueTools.Manager.GetManager().Dispose();
         }
 
@@ -945,7 +953,8 @@ namespace IxbeVio
         {
             Log.LoggingEnabled = false;
 
-            if (this.automaticTestingTimer == null)
+            // A tick that runs on while the test run is stopped keeps the box as well.
+            if (this.automaticTestingTimer == null && !tbOutput.InvokeRequired)
                 tbOutput.Text = string.Empty;
             else
             {
@@ -972,13 +981,16 @@ namespace IxbeVio
 
         private void menuItem2_Click(object sender, EventArgs e)
         {
-            // The socket is created only once. Later clicks do nothing, because smallServer is
-            // never reset to null. Every Connect, Receive, Send and the 10 s sleep here block the
-            // UI thread. Each Receive reads at most 1024 bytes and decodes only the bytesRec bytes
-            // actually received.
+            // The socket is created only once. Later clicks do nothing once it has connected; a
+            // socket call that throws closes it and resets smallServer, so the next click tries
+            // again. Every Connect, Receive, Send and the 10 s sleep here block the UI thread.
+            // Each Receive reads at most 1024 bytes and decodes only the bytesRec bytes actually
+            // received.
             if (this.smallServer ==null){
                 this.smallServer = new Socket(AddressFamily.InterNetwork,
                        SocketType.Stream, ProtocolType.Tcp);
+            try
+            {
             WriteOutput("Connecting to 127.0.0.1:1919'");
             IPAddress ipAdd = IPAddress.Parse("127.0.0.1");
             IPEndPoint remoteEP = new IPEndPoint(ipAdd, 1919);
@@ -1002,6 +1014,13 @@ namespace IxbeVio
             Thread.Sleep(10000);
             WriteOutput("Starting to write...");
             this.smallServer.Send(Convertion.ToByteArray("Reply2"));
+            }
+            catch
+            {
+                this.smallServer.Close();
+                this.smallServer = null;
+                throw;
+            }
             }
         }
 

@@ -44,6 +44,7 @@ namespace IxbeVio.Common
 						{
 						}
 					}
+					tempKey.Close();
 				}
 			}
 			catch(Exception e)

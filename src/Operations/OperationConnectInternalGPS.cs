@@ -300,8 +300,9 @@ namespace IxbeVio.Operations
 							this.InvokeNewMessageToSend(tempMessage, this.connectionIDs[cur]);
 						}
 					}
-					catch
+					catch (Exception e)
 					{
+						Log.WriteErrorToMainLog(this.ToString(), "ReadGPSData", e.ToString());
 					}
 				}
 				else
@@ -341,8 +342,9 @@ namespace IxbeVio.Operations
 					this.InvokeNewMessageToSend(tempMessage, this.connectionIDs[cur]);
 				}
 			}
-			catch
+			catch (Exception e)
 			{
+				Log.WriteErrorToMainLog(this.ToString(), "sendFakeData", e.ToString());
 			}
 		}
 
@@ -372,10 +374,10 @@ namespace IxbeVio.Operations
 
 				// Wait returning from GPS API - otherwise crash
 				int retryCount = 0;
-				// Polls once a second. The event is set again from the third try onward, and after
-				// seven tries the thread is aborted. Up to about seven seconds can pass before the
-				// handles are closed.
-				while (!this.nativeStopEventRaised)
+				// Polls once a second while an events thread runs. The event is set again from the
+				// third try onward, and after seven tries the thread is aborted. Up to about seven
+				// seconds can pass before the handles are closed.
+				while (!this.nativeStopEventRaised && this.gpsEventsThread != null)
 				{
 					if ((++retryCount) > 7)
 					{ // If retry count exceeds 7 then exit loop

@@ -50,7 +50,7 @@ namespace IxbeVio.Operations
                 {
                     try
                     {
-                        // A failing write or read is ignored and retried on the next pass.
+                        // A failing write or read is logged and retried on the next pass.
                         response = Util.smallServer.WriteAndRead(this.wpMessage.Command);
                         
                         if (response != null && ! "".Equals(response))
@@ -58,8 +58,9 @@ namespace IxbeVio.Operations
                             break;
                         }
         		    }
-        		    catch(Exception)
+        		    catch(Exception e)
         		    {	
+        				Log.WriteErrorToMainLog(this.ToString(), "Start", e.ToString());
         			}
                 }
             }

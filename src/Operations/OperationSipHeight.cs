@@ -8,14 +8,13 @@ namespace IxbeVio.Operations
     class OperationSipHeight : NonSharedOperationBase
     {
         /// <summary>
-        /// These values are 0 to 3 by position. Only SIPF_OFF, which is 2, is used, and it is
-        /// compared with the whole flags word.
+        /// The bits of the SIP flags word; the panel is shown while SIPF_ON is set.
         /// </summary>
         public enum SIPStatus {
-            SIPF_DOCKED,
-            SIPF_LOCKED,
-            SIPF_OFF,
-            SIPF_ON
+            SIPF_DOCKED = 2,
+            SIPF_LOCKED = 4,
+            SIPF_OFF = 0,
+            SIPF_ON = 1
         }
 
         [DllImport("coredll.dll")]
@@ -63,9 +62,9 @@ namespace IxbeVio.Operations
             OperationSipHeight.SipGetInfo(ref si);
 
             int height = si.rcSipRect.bottom - si.rcSipRect.top;
-            // Height is forced to 0 only when the flags equal exactly 2. Any other value, combined
-            // bits included, keeps the measured height, e.g. top 240 and bottom 320 give 80.
-            if (si.fdwFlags == (int)SIPStatus.SIPF_OFF)
+            // A hidden panel (SIPF_ON not set, whatever the other bits) has height 0; a shown one
+            // keeps the measured height, e.g. top 240 and bottom 320 give 80.
+            if ((si.fdwFlags & (int)SIPStatus.SIPF_ON) == (int)SIPStatus.SIPF_OFF)
             {
                 height = 0;
             }

@@ -1,7 +1,7 @@
 /* Stand-in for the phone's coredll.dll: only the entry points that IxbeVio calls. Events are
  * real (a mutex and a condition); a port opened with CreateFile reads the file that the device
- * settings name for it ("port.COM4:=gps.nmea"); the OEM name, the input method's CLSID and the
- * keyboard rectangle come from the settings. See device.h. */
+ * settings name for it ("port.COM4:=gps.nmea"); the OEM name, the input method's CLSID, the
+ * keyboard rectangle and its locked flag come from the settings. See device.h. */
 #include <errno.h>
 #include <pthread.h>
 #include <stdio.h>
@@ -18,6 +18,7 @@
 #define SPI_GETOEMINFO 258
 #define SIPF_ON 1
 #define SIPF_DOCKED 2
+#define SIPF_LOCKED 4
 
 typedef struct { int32_t left, top, right, bottom; } RECT32;
 typedef struct {
@@ -64,7 +65,7 @@ int SipGetInfo(SIPINFO32 *info)
     if (device_setting("sip_rect", rect, sizeof rect))
         sscanf(rect, "%d,%d,%d,%d", &info->rcSipRect.left, &info->rcSipRect.top,
                &info->rcSipRect.right, &info->rcSipRect.bottom);
-    info->fdwFlags = SIPF_DOCKED | (sip_shown ? SIPF_ON : 0);
+    info->fdwFlags = SIPF_DOCKED | (sip_shown ? SIPF_ON : 0) | (device_number("sip_locked", 0) ? SIPF_LOCKED : 0);
     return 1;
 }
 

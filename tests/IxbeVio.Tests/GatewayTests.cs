@@ -32,7 +32,7 @@ namespace IxbeVio.Tests
             server.Start();
             Thread serverThread = new Thread(delegate()
             {
-                for (int i = 0; i < 2; i++)
+                for (int i = 0; i < 3; i++)
                 {
                     HttpListenerContext context = server.GetContext();
                     string body = new StreamReader(context.Request.InputStream).ReadToEnd();
@@ -55,6 +55,17 @@ namespace IxbeVio.Tests
                 head.CopyTo(request, 0);
                 post.CopyTo(request, head.Length);
                 Assert.Equal("HTTP/1.1 200 OK\r\nConnection: close\r\n\r\nPOST /map?z=1 a=1", Encoding.UTF8.GetString(Client.Query(request)));
+
+                // The same POST with its url's part coming later: the message is whole only then.
+                using (TcpClient client = new TcpClient("127.0.0.1", 4533))
+                {
+                    int split = head.Length + 5 + 3;
+                    client.GetStream().ReadTimeout = 30000;
+                    client.GetStream().Write(request, 0, split);
+                    Thread.Sleep(500);
+                    client.GetStream().Write(request, split, request.Length - split);
+                    Assert.Equal("HTTP/1.1 200 OK\r\nConnection: close\r\n\r\nPOST /map?z=1 a=1", new StreamReader(client.GetStream()).ReadToEnd());
+                }
             }
             finally
             {

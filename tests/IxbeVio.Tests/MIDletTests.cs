@@ -170,6 +170,21 @@ namespace IxbeVio.Tests
             File.WriteAllText(folder + "IxbeVioMIDlet.jad", "MIDlet-Name: IxbeVioMIDlet\n");
             File.WriteAllText(folder + "IxbeVioMIDlet.jar", "jar");
 
+            // A first start with no switch installs it as well.
+            Process plain = Start("", new StringBuilder());
+            try
+            {
+                Assert.True(WaitFor(() => File.Exists(installed) && File.ReadAllText(installed).Contains(folder + "IxbeVioMIDlet.jad")));
+            }
+            finally
+            {
+                Kill(plain);
+            }
+            settings = Registry.CurrentUser.CreateSubKey(Util.GetRegistrySubFolderPath());
+            settings.DeleteValue("InstallStatus", false);
+            settings.Close();
+            File.Delete(installed);
+
             Process first = Start("/M", new StringBuilder());
             try
             {

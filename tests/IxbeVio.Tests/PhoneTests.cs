@@ -42,6 +42,9 @@ namespace IxbeVio.Tests
             Assert.Equal(new byte[] { 2 }, Client.Query("5B 00000000"));
         }
 
+        /// <summary>
+        /// device.conf sets the panel's locked flag: hidden has height 0 whatever the other flags.
+        /// </summary>
         [Fact]
         public void ShownKeyboardLastsUntilHidden()
         {

@@ -275,7 +275,12 @@ namespace IxbeVio.Communication.TCPIP
 
                     if (allDataRead())
                     {
-                        InvokeReadComplete(buffer, buffer.Length,isHttpReq);
+                        //the next message starts anew
+                        byte[] message = buffer;
+                        bool httpMessage = isHttpReq;
+                        buffer = null;
+                        isHttpReq = false;
+                        InvokeReadComplete(message, message.Length, httpMessage);
                     }
                     else
                     {
@@ -302,7 +307,6 @@ namespace IxbeVio.Communication.TCPIP
         private bool allDataRead()
         {
             bool read = false;                     
-            byte infoByte = buffer[0];
             int count = buffer.Length;
             string text = Convertion.ToUTF8String(buffer);
             if (count >= 5)//at least command type + size or HTTP
@@ -343,6 +347,7 @@ namespace IxbeVio.Communication.TCPIP
 
             if (count >= 5)//at least command type + size
             {                
+                byte infoByte = buffer[0]; //after the HTTP headers are removed
                 int dataSize = Convertion.GetSize(buffer, 1);
 
                 //CHECK FOR DELETE (DELETE INDEXES)
@@ -406,8 +411,10 @@ namespace IxbeVio.Communication.TCPIP
                 InvokeWriteFailed(result.AsyncState);
                 Close();
             }
-            catch(System.NullReferenceException)
-            {}
+            catch(System.NullReferenceException ex)
+            {
+                Log.WriteErrorToMainLog(ToString(), "OnWriteComplete()", ex.ToString());
+            }
             catch (Exception ex)
             {
                 Log.WriteErrorToMainLog(ToString(), "OnWriteComplete()", ex.ToString());

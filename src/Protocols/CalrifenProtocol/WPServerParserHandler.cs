@@ -172,7 +172,7 @@ namespace IxbeVio.Protocols.CalrifenProtocol
 
 					break;
 				default:
-					string info = "Unabled to parse message: " + arrData.ToString();
+					string info = "Unabled to parse message: " + Util.ToFriendlyString(arrData, bytesRead);
 					Log.WriteWarningToMainLog(this.ToString(), "Parse(byte[])", info);
 					break;
 			}
