@@ -907,8 +907,7 @@ namespace IxbeVio
         {
             Random rnd = new Random();
 
-            int num = rnd.Next(1, 10);
-            switch (num)
+            switch (rnd.Next(1, 10))
             {
                 case 1:
                     miAppVersionInquiry_Click(this, null);

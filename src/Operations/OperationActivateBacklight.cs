@@ -27,7 +27,7 @@ namespace IxbeVio.Operations
 
         public override void Start(WPMessageBase wpMessage, Guid connectionID)
         {
-            this.connectionID = new Guid(connectionID.ToString());
+            this.connectionID = connectionID;
             // The power state is set on every request, but the backlight is switched on only when
             // it is not already running.
             PowerManagement.SetPowerStateON();
@@ -56,7 +56,7 @@ namespace IxbeVio.Operations
             message.OriginatesFromHttp = httpOrigin;
 
             InvokeNewMessageToSend(message, connectionID);
-            InvokeOperationComplete(this, new Guid(this.connectionID.ToString()));
+            InvokeOperationComplete(this, this.connectionID);
         }
 
 

@@ -184,9 +184,7 @@ namespace IxbeVio.Operations
         /// </summary>
         public Guid ConnectionID
         {
-            // The string round trip yields an equal Guid. Guid is a value type, so callers receive
-            // a copy in any case.
-            get { return new Guid(this.connectionID.ToString()); }
+            get { return this.connectionID; }
         }
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace IxbeVio.Operations
         public OperationBluetoothDeviceList(Guid connectionID, WPMessageBase message)
         {
             this.httpOrigin = message.OriginatesFromHttp;
-            this.connectionID = new Guid(connectionID.ToString());
+            this.connectionID = connectionID;
             this.operationType = OperationTypes.NonSharedOperation;
         }
 

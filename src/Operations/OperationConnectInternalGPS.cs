@@ -21,7 +21,7 @@ namespace IxbeVio.Operations
 		/// The value returned by WaitForMultipleObjects when the wait itself fails.
 		/// </summary>
 		private const int WAIT_FAILED = unchecked((int)0xFFFFFFFF);
-		private const int WAIT_TIMEOUT = unchecked((int)0x00000102); //258
+		private const int WAIT_TIMEOUT = 0x00000102; //258
 
 		/// <summary>
 		/// The dwFunc value passed to EventModify to set an event.
@@ -129,7 +129,7 @@ namespace IxbeVio.Operations
 
 			// Every caller is added, so one running GPS session sends data to all connections in
 			// connectionIDs.
-			this.connectionIDs.Add(new Guid(connectionID.ToString()));
+			this.connectionIDs.Add(connectionID);
 
 			// A second Start while the operation is running only adds its connection; the port and
 			// events are not opened again.

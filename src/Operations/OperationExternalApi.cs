@@ -15,7 +15,7 @@ namespace IxbeVio.Operations
         public OperationExternalApi(Guid connectionID, WPExternalApiInquiry wpMessage)
         {
             this.httpOrigin = wpMessage.OriginatesFromHttp;
-            this.connectionID = new Guid(connectionID.ToString());
+            this.connectionID = connectionID;
             this.wpMessage = wpMessage;
             this.operationType = OperationTypes.NonSharedOperation;
 

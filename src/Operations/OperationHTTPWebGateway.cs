@@ -21,7 +21,7 @@ namespace IxbeVio.Operations
         {
             this.httpOrigin = message.OriginatesFromHttp;
             this.inquiry = message;
-            this.connectionID = new Guid(connectionID.ToString());
+            this.connectionID = connectionID;
             this.operationType = OperationTypes.NonSharedOperation;
         }
 

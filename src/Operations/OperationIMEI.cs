@@ -12,7 +12,7 @@ namespace IxbeVio.Operations
         public OperationIMEI(Guid connectionID, WPMessageBase message)
         {
             this.httpOrigin = message.OriginatesFromHttp;
-            this.connectionID = new Guid(connectionID.ToString());
+            this.connectionID = connectionID;
             this.operationType = OperationTypes.NonSharedOperation;
         }
 

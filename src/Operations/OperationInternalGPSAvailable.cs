@@ -10,8 +10,7 @@ namespace IxbeVio.Operations
         {
             httpOrigin = message.OriginatesFromHttp;
 
-            // Built from the string form so the operation holds its own Guid value.
-            this.connectionID = new Guid(connectionID.ToString());
+            this.connectionID = connectionID;
 
             this.operationType = OperationTypes.NonSharedOperation;
         }

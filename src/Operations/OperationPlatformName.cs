@@ -34,7 +34,7 @@ namespace IxbeVio.Operations
             WPMessageBase message)
         {
             this.httpOrigin = message.OriginatesFromHttp;
-            this.connectionID = new Guid(connectionID.ToString());
+            this.connectionID = connectionID;
             this.operationType =
                 OperationBase.OperationTypes.NonSharedOperation;
         }

@@ -20,7 +20,7 @@ namespace IxbeVio.Operations
         {
             this.httpOrigin = message.OriginatesFromHttp;
             this.soundMessage = message;
-            this.connectionID = new Guid(connectionID.ToString());
+            this.connectionID = connectionID;
             this.operationType = OperationTypes.NonSharedOperation;
         }
         

@@ -46,7 +46,7 @@ namespace IxbeVio.Operations
         {
             httpOrigin = message.OriginatesFromHttp;
             this.action = action;
-            this.connectionID = new Guid(connectionID.ToString());
+            this.connectionID = connectionID;
             this.operationType = OperationTypes.NonSharedOperation;
         }
 

@@ -65,8 +65,7 @@ namespace IxbeVio.Operations
         public OperationSip(Guid connectionID, WPMessageBase message)
         {
             this.httpOrigin = message.OriginatesFromHttp;
-            // The string round trip stores a Guid equal to the one passed in.
-            this.connectionID = new Guid(connectionID.ToString());
+            this.connectionID = connectionID;
             this.operationType =
                 OperationBase.OperationTypes.NonSharedOperation;
         }

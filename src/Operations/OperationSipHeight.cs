@@ -49,7 +49,7 @@ namespace IxbeVio.Operations
         public OperationSipHeight(Guid connectionID, WPMessageBase message)
         {
             httpOrigin = message.OriginatesFromHttp;
-            this.connectionID = new Guid(connectionID.ToString());
+            this.connectionID = connectionID;
             this.operationType = OperationTypes.NonSharedOperation;
         }
 

@@ -10,7 +10,7 @@ namespace IxbeVio.Operations
 		public OperationUtcOffset(Guid connectionID, WPMessageBase message)
 		{
             this.httpOrigin = message.OriginatesFromHttp;
-            this.connectionID = new Guid(connectionID.ToString());
+            this.connectionID = connectionID;
             this.operationType = OperationTypes.NonSharedOperation;
         }
 

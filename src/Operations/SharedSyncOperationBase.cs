@@ -19,9 +19,7 @@ namespace IxbeVio.Operations
         {
             get
             {
-                // Returns a new Guid built from the string form, so the stored field is never
-                // handed out.
-                return new Guid(connectionID.ToString());
+                return connectionID;
             }
         }
 

@@ -50,7 +50,7 @@ namespace IxbeVio.Communication.TCPIP
         private Guid connectionID;
         public Guid ID
         {
-            get { return new Guid(connectionID.ToString()); }
+            get { return connectionID; }
         }
 
 
@@ -308,11 +308,10 @@ namespace IxbeVio.Communication.TCPIP
         {
             bool read = false;                     
             int count = buffer.Length;
-            string text = Convertion.ToUTF8String(buffer);
             if (count >= 5)//at least command type + size or HTTP
             {
-                bool post = buffer[0] == (Byte)'P' && buffer[1] == (Byte)'O' && buffer[2] == (Byte)'S' && buffer[3] == (Byte)'T';
-                bool get = buffer[0] == (Byte)'G' && buffer[1] == (Byte)'E' && buffer[2] == (Byte)'T';
+                bool post = buffer[0] == 'P' && buffer[1] == 'O' && buffer[2] == 'S' && buffer[3] == 'T';
+                bool get = buffer[0] == 'G' && buffer[1] == 'E' && buffer[2] == 'T';
 
                 if (get)
                 {
@@ -350,8 +349,8 @@ namespace IxbeVio.Communication.TCPIP
                 byte infoByte = buffer[0]; //after the HTTP headers are removed
                 int dataSize = Convertion.GetSize(buffer, 1);
 
-                //CHECK FOR DELETE (DELETE INDEXES)
-                if (infoByte == (Byte)0x08)
+                //the HTTP web gateway inquiry carries a second length and payload
+                if (infoByte == 0x08)
                 {                    
                     if (count >= 5 + dataSize + 4)
                     {
@@ -373,8 +372,8 @@ namespace IxbeVio.Communication.TCPIP
 
         private int getRNRNIndex()
         {           
-            int r = (byte)'\r';
-            int n = (byte)'\n';
+            int r = '\r';
+            int n = '\n';
             int bufLen = buffer.Length;
 
             for (int ii = 0; ii <= bufLen - 4; ii++)
