@@ -73,8 +73,8 @@ namespace IxbeVio
         {
             if (Common.Log.LoggingEnabled)
             {
-                String ID = "Message to send: " + wpMessage.MessageType.ToString();
-                Common.Log.WriteInfoToMainLog(this.ToString(), "operationHandler_NewMessageToSend()", ID);
+                String msg = "Message to send: " + wpMessage.MessageType.ToString();
+                Common.Log.WriteInfoToMainLog(this.ToString(), "operationHandler_NewMessageToSend()", msg);
             }
 
             this.connHandler.SendMessage(wpMessage, connectionID);

@@ -24,8 +24,8 @@ namespace IxbeVio
             Log.WriteInfoToMainLog("Program", "Main", "=== Starting IxbeVio ===.");
 
             MIDletHandler midletHandler = new MIDletHandler();
-            Boolean abortStart = true;
-            Boolean installMIDlet = true;
+            Boolean continueStart = true;
+            Boolean midletInstalled = true;
             Boolean startMIDlet = false;
             String nameOfMIDletToStartFirst = String.Empty;
 
@@ -52,7 +52,7 @@ namespace IxbeVio
             InstallationStatus installationStatus = install.GetInstallationStatus();
             if (installationStatus != InstallationStatus.MIDletInstalled)
             {
-                installMIDlet = false;
+                midletInstalled = false;
                 if (nameOfMIDletToStartFirst == null || nameOfMIDletToStartFirst == String.Empty)
                     nameOfMIDletToStartFirst = midletHandler.GetMIDletName();
             }
@@ -67,7 +67,7 @@ namespace IxbeVio
                 {
                     String status = "Aborting start of IxbeVio. A running process allready exists.";
                     Log.WriteInfoToMainLog("Program", "Main", status);
-                    abortStart = false;
+                    continueStart = false;
                 }
             }
             catch (Exception ex)
@@ -77,10 +77,10 @@ namespace IxbeVio
             }
 
 
-            if (installMIDlet)
+            if (midletInstalled)
                 new FileSystem().CleanUp();
 
-            if (abortStart)
+            if (continueStart)
                 new Main();
 
             // Install and start midlet
@@ -99,7 +99,7 @@ namespace IxbeVio
             }
 
             // Set cursor as default arrow
-            if (abortStart)
+            if (continueStart)
             {
                 Cursor.Current = Cursors.Default;
 

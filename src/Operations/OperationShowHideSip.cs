@@ -7,10 +7,6 @@ namespace IxbeVio.Operations
     //Operation class is used for handling the reply-message "WPShowHideSip"
     class OperationShowHideSip : NonSharedOperationBase
     {
-        /// <summary>
-        /// Each SIPInfo field must match the native structure in order and size. C# structs are
-        /// laid out sequentially by default, so reordering or adding fields breaks SipGetInfo.
-        /// </summary>
         public enum SIPStatus {SIP_HIDE, SIP_SHOW};
         [DllImport("coredll.dll")]
         static extern int SipShowIM(int status);
@@ -25,6 +21,10 @@ namespace IxbeVio.Operations
             public int bottom;
         }
 
+        /// <summary>
+        /// Each SIPInfo field must match the native structure in order and size. C# structs are
+        /// laid out sequentially by default, so reordering or adding fields breaks SipGetInfo.
+        /// </summary>
         struct SIPInfo 
         {       
             public int cbSize;

@@ -10,15 +10,15 @@ namespace IxbeVio.Protocols.CalrifenProtocol.Messages
         }
 
         /// <summary>
-        /// The message is only a fixed length value of 7, written in as many bytes as
+        /// The message is the type number 7 alone, written in as many bytes as
         /// Util.GetNoOfBytes gives for it.
         /// </summary>
         public override byte[] ToByteMessage()
         {
-            int lengthPrefix = 7;
-            int lengthPrefixLength = Util.GetNoOfBytes(lengthPrefix);
+            int messageId = 7;
+            int noOfBytes = Util.GetNoOfBytes(messageId);
 
-            return Convertion.ToByteArray(lengthPrefix, lengthPrefixLength);
+            return Convertion.ToByteArray(messageId, noOfBytes);
         }
     }
 }

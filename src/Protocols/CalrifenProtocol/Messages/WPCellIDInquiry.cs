@@ -16,9 +16,9 @@ namespace IxbeVio.Protocols.CalrifenProtocol.Messages
 		{
             // The code is taken from this literal, not from this.messageType, so the two must be
             // kept in step. No payload follows the code.
-            int messageType = 20;
-            int x = Util.GetNoOfBytes(messageType);
-            return Convertion.ToByteArray(messageType, x);
+            int messageId = 20;
+            int noOfBytes = Util.GetNoOfBytes(messageId);
+            return Convertion.ToByteArray(messageId, noOfBytes);
 		}
 
 	}

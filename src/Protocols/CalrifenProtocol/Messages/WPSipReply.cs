@@ -15,10 +15,10 @@ namespace IxbeVio.Protocols.CalrifenProtocol.Messages
         ///     Constructor
         /// </para>
         /// </summary>
-        public WPSIPReply(int id)
+        public WPSIPReply(int sip)
         {
             this.messageType = WPMessageTypes.SIPReply;
-            this.sip = id;
+            this.sip = sip;
         }
 
         /// <summary>
