@@ -32,7 +32,7 @@ namespace IxbeVio
         private System.Windows.Forms.MenuItem miConnectToServer;
         private System.Windows.Forms.MenuItem miTools;
         private System.Windows.Forms.MenuItem miClearScreen;
-        private System.Windows.Forms.MenuItem menuItem1;
+        private System.Windows.Forms.MenuItem miExit;
         private System.Windows.Forms.MenuItem miTest;
         private System.Windows.Forms.MenuItem miAppVersionInquiry;
         private System.Windows.Forms.MenuItem miInternalGPSAvailableInquiry;
@@ -50,11 +50,11 @@ namespace IxbeVio
         private System.Windows.Forms.MenuItem miPlatformNameInquiry;
         private System.Windows.Forms.MenuItem miUtcOffsetInquiry;
         private System.Windows.Forms.MenuItem miExternalApiInquiry;
-        private System.Windows.Forms.MenuItem mi_systemtime;
+        private System.Windows.Forms.MenuItem miSystemTime;
         private System.Windows.Forms.MenuItem miShowSip;
         private System.Windows.Forms.MenuItem miHideSip;
-        private System.Windows.Forms.MenuItem menuItem2;
-        private System.Windows.Forms.MenuItem menuItem3;
+        private System.Windows.Forms.MenuItem miConnectToSmallServer;
+        private System.Windows.Forms.MenuItem miCommandServerTests;
         private System.Windows.Forms.MenuItem miRoute;
         private System.Windows.Forms.MenuItem miMap;
         private System.Windows.Forms.MenuItem miSaveFavourite;
@@ -65,7 +65,7 @@ namespace IxbeVio
         private System.Windows.Forms.MenuItem miSearchCompany;
         private System.Windows.Forms.MenuItem miNearbyCategories;
         private System.Windows.Forms.MenuItem miSearchNearby;
-        private System.Windows.Forms.MenuItem menuItem4;
+        private System.Windows.Forms.MenuItem miGetPosition;
         private Socket smallServer;
         private WPMessageBase testMessageToSend;
         private System.Threading.Timer automaticTestingTimer;
@@ -93,9 +93,9 @@ namespace IxbeVio
             this.miStartServer = new System.Windows.Forms.MenuItem();
             this.miStopServer = new System.Windows.Forms.MenuItem();
             this.miConnectToServer = new System.Windows.Forms.MenuItem();
-            this.menuItem2 = new System.Windows.Forms.MenuItem();
+            this.miConnectToSmallServer = new System.Windows.Forms.MenuItem();
             this.miCloseAllConnections = new System.Windows.Forms.MenuItem();
-            this.menuItem1 = new System.Windows.Forms.MenuItem();
+            this.miExit = new System.Windows.Forms.MenuItem();
             this.miTools = new System.Windows.Forms.MenuItem();
             this.miTest = new System.Windows.Forms.MenuItem();
             this.miShowSip = new System.Windows.Forms.MenuItem();
@@ -114,12 +114,12 @@ namespace IxbeVio
             this.miPlatformNameInquiry = new System.Windows.Forms.MenuItem();
             this.miUtcOffsetInquiry = new System.Windows.Forms.MenuItem();
             this.miExternalApiInquiry = new System.Windows.Forms.MenuItem();
-            this.mi_systemtime = new System.Windows.Forms.MenuItem();
-            this.menuItem3 = new System.Windows.Forms.MenuItem();
+            this.miSystemTime = new System.Windows.Forms.MenuItem();
+            this.miCommandServerTests = new System.Windows.Forms.MenuItem();
             this.miRoute = new System.Windows.Forms.MenuItem();
             this.miMap = new System.Windows.Forms.MenuItem();
             this.miSaveFavourite = new System.Windows.Forms.MenuItem();
-            this.menuItem4 = new System.Windows.Forms.MenuItem();
+            this.miGetPosition = new System.Windows.Forms.MenuItem();
             this.miStartApplication = new System.Windows.Forms.MenuItem();
             this.miStartTrip = new System.Windows.Forms.MenuItem();
             this.miSearchAddress = new System.Windows.Forms.MenuItem();
@@ -143,9 +143,9 @@ namespace IxbeVio
             this.miFile.MenuItems.Add(this.miStartServer);
             this.miFile.MenuItems.Add(this.miStopServer);
             this.miFile.MenuItems.Add(this.miConnectToServer);
-            this.miFile.MenuItems.Add(this.menuItem2);
+            this.miFile.MenuItems.Add(this.miConnectToSmallServer);
             this.miFile.MenuItems.Add(this.miCloseAllConnections);
-            this.miFile.MenuItems.Add(this.menuItem1);
+            this.miFile.MenuItems.Add(this.miExit);
             this.miFile.Text = "File";
             // 
             // miStartServer
@@ -163,20 +163,20 @@ namespace IxbeVio
             this.miConnectToServer.Text = "Connect to server";
             this.miConnectToServer.Click += new System.EventHandler(this.miConnectToServer_Click);
             // 
-            // menuItem2
+            // miConnectToSmallServer
             // 
-            this.menuItem2.Text = "Connect to SmallServer";
-            this.menuItem2.Click += new System.EventHandler(this.menuItem2_Click);
+            this.miConnectToSmallServer.Text = "Connect to SmallServer";
+            this.miConnectToSmallServer.Click += new System.EventHandler(this.miConnectToSmallServer_Click);
             // 
             // miCloseAllConnections
             // 
             this.miCloseAllConnections.Text = "Close all connections";
             this.miCloseAllConnections.Click += new System.EventHandler(this.miCloseAllConnections_Click);
             // 
-            // menuItem1
+            // miExit
             // 
-            this.menuItem1.Text = "Exit";
-            this.menuItem1.Click += new System.EventHandler(this.menuItem1_Click);
+            this.miExit.Text = "Exit";
+            this.miExit.Click += new System.EventHandler(this.miExit_Click);
             // 
             // miTools
             // 
@@ -204,8 +204,8 @@ namespace IxbeVio
             this.miTest.MenuItems.Add(this.miPlatformNameInquiry);
             this.miTest.MenuItems.Add(this.miUtcOffsetInquiry);
             this.miTest.MenuItems.Add(this.miExternalApiInquiry);
-            this.miTest.MenuItems.Add(this.mi_systemtime);
-            this.miTest.MenuItems.Add(this.menuItem3);
+            this.miTest.MenuItems.Add(this.miSystemTime);
+            this.miTest.MenuItems.Add(this.miCommandServerTests);
             this.miTest.Text = "Test";
             // 
             // miShowSip
@@ -288,25 +288,25 @@ namespace IxbeVio
             this.miExternalApiInquiry.Text = "ExternalApiInquiry";
             this.miExternalApiInquiry.Click += new System.EventHandler(this.miExternalApiInquiry_Click);
             // 
-            // mi_systemtime
+            // miSystemTime
             // 
-            this.mi_systemtime.Text = "SystemTime";
-            this.mi_systemtime.Click += new System.EventHandler(this.mi_systemtime_Click);
+            this.miSystemTime.Text = "SystemTime";
+            this.miSystemTime.Click += new System.EventHandler(this.miSystemTime_Click);
             // 
-            // menuItem3
+            // miCommandServerTests
             // 
-            this.menuItem3.MenuItems.Add(this.miRoute);
-            this.menuItem3.MenuItems.Add(this.miMap);
-            this.menuItem3.MenuItems.Add(this.miSaveFavourite);
-            this.menuItem3.MenuItems.Add(this.menuItem4);
-            this.menuItem3.MenuItems.Add(this.miStartApplication);
-            this.menuItem3.MenuItems.Add(this.miStartTrip);
-            this.menuItem3.MenuItems.Add(this.miSearchAddress);
-            this.menuItem3.MenuItems.Add(this.miSearchPerson);
-            this.menuItem3.MenuItems.Add(this.miSearchCompany);
-            this.menuItem3.MenuItems.Add(this.miNearbyCategories);
-            this.menuItem3.MenuItems.Add(this.miSearchNearby);
-            this.menuItem3.Text = "CommandServerTests";
+            this.miCommandServerTests.MenuItems.Add(this.miRoute);
+            this.miCommandServerTests.MenuItems.Add(this.miMap);
+            this.miCommandServerTests.MenuItems.Add(this.miSaveFavourite);
+            this.miCommandServerTests.MenuItems.Add(this.miGetPosition);
+            this.miCommandServerTests.MenuItems.Add(this.miStartApplication);
+            this.miCommandServerTests.MenuItems.Add(this.miStartTrip);
+            this.miCommandServerTests.MenuItems.Add(this.miSearchAddress);
+            this.miCommandServerTests.MenuItems.Add(this.miSearchPerson);
+            this.miCommandServerTests.MenuItems.Add(this.miSearchCompany);
+            this.miCommandServerTests.MenuItems.Add(this.miNearbyCategories);
+            this.miCommandServerTests.MenuItems.Add(this.miSearchNearby);
+            this.miCommandServerTests.Text = "CommandServerTests";
             // 
             // miRoute
             // 
@@ -323,10 +323,10 @@ namespace IxbeVio
             this.miSaveFavourite.Text = "Save Favourite";
             this.miSaveFavourite.Click += new System.EventHandler(this.miSaveFavourite_Click);
             // 
-            // menuItem4
+            // miGetPosition
             // 
-            this.menuItem4.Text = "Get position";
-            this.menuItem4.Click += new System.EventHandler(this.menuItem4_Click);
+            this.miGetPosition.Text = "Get position";
+            this.miGetPosition.Click += new System.EventHandler(this.miGetPosition_Click);
             // 
             // miStartApplication
             // 
@@ -742,7 +742,7 @@ namespace IxbeVio
             this.tbOutput.Text = string.Empty;
         }
 
-        private void menuItem1_Click(object sender, System.EventArgs e)
+        private void miExit_Click(object sender, System.EventArgs e)
         {
             this.Close();
         }
@@ -834,7 +834,7 @@ namespace IxbeVio
         {
         }
 
-        private void mi_systemtime_Click(object sender, System.EventArgs e)
+        private void miSystemTime_Click(object sender, System.EventArgs e)
         {
             this.testMessageToSend = new WPSystemTimeInquiry();
             SendTestMessage();
@@ -978,7 +978,7 @@ namespace IxbeVio
 
         #endregion
 
-        private void menuItem2_Click(object sender, EventArgs e)
+        private void miConnectToSmallServer_Click(object sender, EventArgs e)
         {
             // The socket is created only once. Later clicks do nothing once it has connected; a
             // socket call that throws closes it and resets smallServer, so the next click tries
@@ -1045,7 +1045,7 @@ namespace IxbeVio
             SendTestMessage();
         }
 
-        private void menuItem4_Click(object sender, EventArgs e)
+        private void miGetPosition_Click(object sender, EventArgs e)
         {
             this.testMessageToSend = new WPExternalApiInquiry("4");
             SendTestMessage();

@@ -86,7 +86,7 @@ namespace IxbeVio.Tests
                     new TcpClient("127.0.0.1", 1919);
                 });
                 inquiry.Start();
-                ((MenuItem)typeof(TestMain).GetField("menuItem2", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(window)).PerformClick();
+                ((MenuItem)typeof(TestMain).GetField("miConnectToSmallServer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(window)).PerformClick();
                 output = ((TextBox)typeof(TestMain).GetField("tbOutput", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(window)).Text;
                 inquiry.Join();
                 window.Close();
