@@ -19,46 +19,30 @@ namespace IxbeVio.Protocols.CalrifenProtocol
 
         public WPAppVersionReply ParseAppVersionReply(byte[] arrData, int bytesRead)
         {
-            WPAppVersionReply message = null;
-
             string appVersion = Convertion.ToUTF8String(arrData, bytesRead);
 
-            message = new WPAppVersionReply(appVersion);
-
-            return message;
+            return new WPAppVersionReply(appVersion);
         }
 
         public WPCellIDReply ParseCellIDReply(byte[] arrData, int bytesRead)
         {
-            WPCellIDReply message = null;
-
             string cellID = Convertion.ToUTF8String(arrData, bytesRead);
 
-            message = new WPCellIDReply(cellID);
-
-            return message;
+            return new WPCellIDReply(cellID);
         }
 
         public WPIMEIReply ParseIMEIReply(byte[] arrData, int bytesRead)
         {
-            WPIMEIReply message = null;
-
             string imei = Convertion.ToUTF8String(arrData, bytesRead);
 
-            message = new WPIMEIReply(imei);
-
-            return message;
+            return new WPIMEIReply(imei);
         }
 
         public WPSipHeightReply ParseSipHeightReply(byte[] arrData, int bytesRead)
         {
-            WPSipHeightReply message = null;
-
             int sipHeight = Convertion.ToInt(arrData, bytesRead);
 
-            message = new WPSipHeightReply(sipHeight);
-
-            return message;
+            return new WPSipHeightReply(sipHeight);
         }
 
         public WPInternalGPSAvailableReply ParseInternalGPSAvailableReply(byte[] arrData, int bytesRead)
@@ -114,16 +98,12 @@ namespace IxbeVio.Protocols.CalrifenProtocol
 
         public WPGPSDataReply ParseGPSDataReply(byte[] arrData, int bytesRead)
         {
-            WPGPSDataReply message = null;
-
             // Copies only the valid bytes, so the message does not share or include the rest of
             // the receive buffer.
             byte[] data = new byte[bytesRead];
             Array.Copy(arrData, data, data.Length);
 
-            message = new WPGPSDataReply(data);
-
-            return message;
+            return new WPGPSDataReply(data);
         }
 
         public WPSendSMSReply ParseSendSMSReply(byte[] arrData, int bytesRead)
@@ -148,80 +128,54 @@ namespace IxbeVio.Protocols.CalrifenProtocol
 
         public WPHTTPWebGatewayReply ParseHTTPWebGatewayReply(byte[] arrData, int bytesRead)
         {
-            WPHTTPWebGatewayReply message = null;
-
             byte[] data = new byte[bytesRead];
             Array.Copy(arrData, data, data.Length);
 
-            message = new WPHTTPWebGatewayReply(data);
-
-            return message;
+            return new WPHTTPWebGatewayReply(data);
         }
 
         public WPSIPReply ParseSIPReply(byte[] arrData, int bytesRead)
         {
-            WPSIPReply message = null;
-
             int sip = Convertion.ToInt(arrData, bytesRead);
 
-            message = new WPSIPReply(sip);
-
-            return message;
+            return new WPSIPReply(sip);
         }
 
         public WPShowHideSipReply ParseShowHideSipReply(byte[] arrData, int bytesRead)
         {
             int sipHeight = Convertion.ToInt(arrData,bytesRead);
 
-            WPShowHideSipReply message = new WPShowHideSipReply(sipHeight);
-
-            return message;
+            return new WPShowHideSipReply(sipHeight);
         }
 
         public WPPlatformNameReply ParsePlatformNameReply(byte[] arrData, int bytesRead)
         {
-            WPPlatformNameReply message = null;
-
             string name = Convertion.ToUTF8String(arrData, bytesRead);
 
-            message = new WPPlatformNameReply(name);
-
-            return message;
+            return new WPPlatformNameReply(name);
         }
 
         public WPUtcOffsetReply ParseUtcOffsetReply(byte[] arrData, int bytesRead)
         {
-            WPUtcOffsetReply message = null;
-
             int offset = Convertion.ToInt(arrData, bytesRead);
 
-            message = new WPUtcOffsetReply(offset);
-
-            return message;
+            return new WPUtcOffsetReply(offset);
         }
 
         public WPSystemTimeReply ParseGetSystemTimeReply(byte[] arrData, int bytesRead)
         {
-            WPSystemTimeReply message = null;
-
             // Reads from the start of the array and ignores bytesRead, so the buffer must hold at
             // least the bytes of a long.
             long ticks = Convertion.ToLong(arrData);
 
-            message = new WPSystemTimeReply(ticks);
-
-            return message;
+            return new WPSystemTimeReply(ticks);
         }
 
         public WPExternalApiReply ParseExternalApiReply(byte[] arrData, int bytesRead)
         {
-            WPExternalApiReply message = null;
-
             string reply = Convertion.ToUTF8String(arrData, bytesRead);
 
-            message = new WPExternalApiReply(reply);
-
-            return message;
+            return new WPExternalApiReply(reply);
         }
 
         public WPSoundReply ParseSoundReply()
@@ -231,11 +185,7 @@ namespace IxbeVio.Protocols.CalrifenProtocol
 
         public WPActivateBacklightReply ParseActivateBacklightReply()
         {
-            WPActivateBacklightReply message = null;
-
-            message = new WPActivateBacklightReply();
-
-            return message;
+            return new WPActivateBacklightReply();
         }
     }
 }

@@ -15,74 +15,42 @@ namespace IxbeVio.Protocols.CalrifenProtocol
         /// </summary>
         public WPIncompleteMessage CreateIncompleteMessage(byte[] data)
         {
-            WPIncompleteMessage message = null;
-
-            message = new WPIncompleteMessage(data);
-
-            return message;
+            return new WPIncompleteMessage(data);
         }
 
         public WPAppVersionInquiry CreateAppVersionInquiry()
         {
-            WPAppVersionInquiry message = null;
-
-            message = new WPAppVersionInquiry();
-
-            return message;
+            return new WPAppVersionInquiry();
         }
 
         public WPCellIDInquiry CreateCellIDInquiry()
         {
-            WPCellIDInquiry message = null;
-
-            message = new WPCellIDInquiry();
-
-            return message;
+            return new WPCellIDInquiry();
         }
 
         public WPIMEIInquiry CreateIMEIInquiry()
         {
-            WPIMEIInquiry message = null;
-
-            message = new WPIMEIInquiry();
-
-            return message;
+            return new WPIMEIInquiry();
         }
 
         public WPSipHeightInquiry CreateSipHeightInquiry()
         {
-            WPSipHeightInquiry message = null;
-
-            message = new WPSipHeightInquiry();
-
-            return message;
+            return new WPSipHeightInquiry();
         }
 
         public WPAppVersionReply CreateAppVersionReply(string appVersion)
         {
-            WPAppVersionReply message = null;
-
-            message = new WPAppVersionReply(appVersion);
-
-            return message;
+            return new WPAppVersionReply(appVersion);
         }
 
         public WPCellIDReply CreateCellIDReply(string cellID)
         {
-            WPCellIDReply message = null;
-
-            message = new WPCellIDReply(cellID);
-
-            return message;
+            return new WPCellIDReply(cellID);
         }
 
         public WPIMEIReply CreateIMEIReply(string imei)
         {
-            WPIMEIReply message = null;
-
-            message = new WPIMEIReply(imei);
-
-            return message;
+            return new WPIMEIReply(imei);
         }
 
         /// <summary>
@@ -90,56 +58,32 @@ namespace IxbeVio.Protocols.CalrifenProtocol
         /// </summary>
         public WPSipHeightReply CreateSipHeightReply(int sipHeight)
         {
-            WPSipHeightReply message = null;
-
-            message = new WPSipHeightReply(sipHeight);
-
-            return message;
+            return new WPSipHeightReply(sipHeight);
         }
 
         public WPInternalGPSAvailableInquiry CreateInternalGPSAvailableInquiry()
         {
-            WPInternalGPSAvailableInquiry message = null;
-
-            message = new WPInternalGPSAvailableInquiry();
-
-            return message;
+            return new WPInternalGPSAvailableInquiry();
         }
 
         public WPInternalGPSAvailableReply CreateInternalGPSAvailableReply(bool isAvailable)
         {
-            WPInternalGPSAvailableReply message = null;
-
-            message = new WPInternalGPSAvailableReply(isAvailable);
-
-            return message;
+            return new WPInternalGPSAvailableReply(isAvailable);
         }
 
         public WPConnectInternalGPSInquiry CreateConnectInternalGPSInquiry()
         {
-            WPConnectInternalGPSInquiry message = null;
-
-            message = new WPConnectInternalGPSInquiry();
-
-            return message;
+            return new WPConnectInternalGPSInquiry();
         }
 
         public WPBluetoothDeviceListInquiry CreateBluetoothDeviceListInquiry()
         {
-            WPBluetoothDeviceListInquiry message = null;
-
-            message = new WPBluetoothDeviceListInquiry();
-
-            return message;
+            return new WPBluetoothDeviceListInquiry();
         }
 
         public WPBluetoothDeviceListReply CreateBluetoothDeviceListReply()
         {
-            WPBluetoothDeviceListReply message = null;
-
-            message = new WPBluetoothDeviceListReply();
-
-            return message;
+            return new WPBluetoothDeviceListReply();
         }
 
         /// <summary>
@@ -147,11 +91,7 @@ namespace IxbeVio.Protocols.CalrifenProtocol
         /// </summary>
         public WPConnectBluetoothGPSInquiry CreateConnectBluetoothGPSInquiry(string deviceAddress)
         {
-            WPConnectBluetoothGPSInquiry message = null;
-
-            message = new WPConnectBluetoothGPSInquiry(deviceAddress);
-
-            return message;
+            return new WPConnectBluetoothGPSInquiry(deviceAddress);
         }
 
         /// <summary>
@@ -159,11 +99,7 @@ namespace IxbeVio.Protocols.CalrifenProtocol
         /// </summary>
         public WPGPSDataReply CreateGPSDataReply(byte[] rawGPSData)
         {
-            WPGPSDataReply message = null;
-
-            message = new WPGPSDataReply(rawGPSData);
-
-            return message;
+            return new WPGPSDataReply(rawGPSData);
         }
 
         /// <summary>
@@ -188,20 +124,12 @@ namespace IxbeVio.Protocols.CalrifenProtocol
 
         public WPSendSMSReply CreateSendSMSReply(bool isSent)
         {
-            WPSendSMSReply message = null;
-
-            message = new WPSendSMSReply(isSent);
-
-            return message;
+            return new WPSendSMSReply(isSent);
         }
 
         public WPActivateBacklightInquiry CreateActivateBacklightInquiry()
         {
-            WPActivateBacklightInquiry message = null;
-
-            message = new WPActivateBacklightInquiry();
-
-            return message;
+            return new WPActivateBacklightInquiry();
         }
 
         /// <summary>
@@ -228,11 +156,7 @@ namespace IxbeVio.Protocols.CalrifenProtocol
 
         public WPHTTPWebGatewayReply CreateHTTPWebGatewayReply(byte[] responseData)
         {
-            WPHTTPWebGatewayReply message = null;
-
-            message = new WPHTTPWebGatewayReply(responseData);
-
-            return message;
+            return new WPHTTPWebGatewayReply(responseData);
         }
 
         /// <summary>
@@ -245,66 +169,37 @@ namespace IxbeVio.Protocols.CalrifenProtocol
 
         public WPSIPInquiry CreateSIPInquiry()
         {
-            WPSIPInquiry message = null;
-
-            message = new WPSIPInquiry();
-
-            return message;
+            return new WPSIPInquiry();
         }
 
         public WPSIPReply CreateSIPReply(int sip)
         {
-            WPSIPReply message = null;
-
-            message = new WPSIPReply(sip);
-
-            return message;
+            return new WPSIPReply(sip);
         }
 
-        /// <summary>
-        /// Unlike the other methods this builds the message directly; the result is the same.
-        /// </summary>
         public WPShowHideSipReply CreateShowHideSipReply(int sipHeight)
         {
-            WPShowHideSipReply message = new WPShowHideSipReply(sipHeight);
-
-            return message;
+            return new WPShowHideSipReply(sipHeight);
         }
 
         public WPPlatformNameReply CreatePlatformNameReply(string name)
         {
-            WPPlatformNameReply message = null;
-
-            message = new WPPlatformNameReply(name);
-
-            return message;
+            return new WPPlatformNameReply(name);
         }
 
         public WPExternalApiReply CreateExternalApiReply(string reply)
         {
-            WPExternalApiReply message = null;
-
-            message = new WPExternalApiReply(reply);
-
-            return message;
+            return new WPExternalApiReply(reply);
         }
 
         public WPUtcOffsetReply CreateUtcOffsetReply(int offset)
         {
-            WPUtcOffsetReply message = null;
-
-            message = new WPUtcOffsetReply(offset);
-
-            return message;
+            return new WPUtcOffsetReply(offset);
         }
 
         public WPUtcOffsetInquiry CreateUtcOffsetInquiry()
         {
-            WPUtcOffsetInquiry message = null;
-
-            message = new WPUtcOffsetInquiry();
-
-            return message;
+            return new WPUtcOffsetInquiry();
         }
 
         /// <summary>
@@ -312,74 +207,42 @@ namespace IxbeVio.Protocols.CalrifenProtocol
         /// </summary>
         public WPSystemTimeReply CreateSystemTimeReply(long ticks)
         {
-            WPSystemTimeReply message = null;
-
-            message = new WPSystemTimeReply(ticks);
-
-            return message;
+            return new WPSystemTimeReply(ticks);
         }
 
         public WPSystemTimeInquiry CreateSystemTimeInquiry()
         {
-            WPSystemTimeInquiry message = null;
-
-            message = new WPSystemTimeInquiry();
-
-            return message;
+            return new WPSystemTimeInquiry();
         }
 
         public WPPlatformNameInquiry CreatePlatformNameInquiry()
         {
-            WPPlatformNameInquiry message = null;
-
-            message = new WPPlatformNameInquiry();
-
-            return message;
+            return new WPPlatformNameInquiry();
         }
 
         public WPShowSipInquiry CreateShowSipInquiry()
         {
-            WPShowSipInquiry message = null;
-
-            message = new WPShowSipInquiry();
-
-            return message;
+            return new WPShowSipInquiry();
         }
 
         public WPHideSipInquiry CreateHideSipInquiry()
         {
-            WPHideSipInquiry message = null;
-
-            message = new WPHideSipInquiry();
-
-            return message;
+            return new WPHideSipInquiry();
         }
 
         public WPExternalApiInquiry CreateExternalApiInquiry(string command)
         {
-            WPExternalApiInquiry message = null;
-
-            message = new WPExternalApiInquiry(command);
-
-            return message;
+            return new WPExternalApiInquiry(command);
         }
 
         internal WPSoundReply CreateSoundReply()
         {
-            WPSoundReply message = null;
-
-            message = new WPSoundReply();
-
-            return message;
+            return new WPSoundReply();
         }
 
         internal WPActivateBacklightReply CreateActivateBacklightReply()
         {
-            WPActivateBacklightReply message = null;
-
-            message = new WPActivateBacklightReply();
-
-            return message;
+            return new WPActivateBacklightReply();
         }
     }
 }

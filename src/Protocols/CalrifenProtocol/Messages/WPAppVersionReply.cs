@@ -39,8 +39,7 @@ namespace IxbeVio.Protocols.CalrifenProtocol.Messages
 			// The reply body is only the version string, with no command prefix;
 			// WPClientParserHandler knows what it is only because an AppVersionInquiry was the
 			// last message sent.
-			byte[] bytes = Convertion.ToByteArray(this.appVersion);
-			return bytes;
+			return Convertion.ToByteArray(this.appVersion);
 		}
 	}
 }

@@ -27,9 +27,7 @@ namespace IxbeVio.Protocols.CalrifenProtocol.Messages
 
 			int noOfCommandBytes = Util.GetNoOfBytes(command);
 
-			byte[] tempCommandBytes = IxbeVio.Common.Convertion.ToByteArray(command, noOfCommandBytes);
-
-			return tempCommandBytes;
+			return IxbeVio.Common.Convertion.ToByteArray(command, noOfCommandBytes);
 		}
 	}
 }

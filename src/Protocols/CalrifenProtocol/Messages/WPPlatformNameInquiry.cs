@@ -16,9 +16,7 @@ namespace IxbeVio.Protocols.CalrifenProtocol.Messages
 
 			int noOfCommandBytes = Util.GetNoOfBytes(command);
 
-			byte[] tempCommandBytes = Convertion.ToByteArray(command, noOfCommandBytes);
-
-			return tempCommandBytes;
+			return Convertion.ToByteArray(command, noOfCommandBytes);
 		}
 	}
 }
